@@ -35,6 +35,7 @@ namespace ValtaRa
     public class BetterCollisionUpdateAsync : UpdateAsyncTask
     {
         protected readonly Object lockerCollisionReports = new Object();
+        protected volatile bool disposing;
 
         #region Fields - Multi-Threading
         protected Thread[] collisionReportThreads;
@@ -159,8 +160,8 @@ namespace ValtaRa
                 isAffinitySet[id] = true;
             }
 
-            // Loops forever, one pass per begin signal; only Abort in Dispose ends it.
-            while (true)
+            // One pass per begin signal, until Dispose sets disposing and signals once more.
+            while (!disposing)
             {
                 // Block this thread until signaled by UpdateCollisions()
                 beginReportHandle[id].WaitOne();
@@ -170,7 +171,7 @@ namespace ValtaRa
 
                 for (int pInd = 0; pInd < 4; ++pInd)
                 {
-                    if (DataMgr.Entities[pInd].State == Entity.EntityState.Active)
+                    if (DataMgr.Entities[pInd].State == DrawState.Active)
                     {
                         plSpheres[id].Center = DataMgr.Bodies[pInd].Position;
                         
@@ -178,7 +179,7 @@ namespace ValtaRa
                         {
                             foreach (int key in DataMgr.EnemyKeys[enemyType])
                             {
-                                if (DataMgr.Entities[key].State == Entity.EntityState.Active)
+                                if (DataMgr.Entities[key].State == DrawState.Active)
                                 {
                                     // Check collision
                                     eSpheres[id].Center = DataMgr.Bodies[key].Position;
@@ -219,7 +220,7 @@ namespace ValtaRa
                 isAffinitySet[id] = true;
             }
 
-            while (true)
+            while (!disposing)
             {
                 // Block this thread until signaled by UpdateCollisions()
                 beginReportHandle[id].WaitOne();
@@ -229,13 +230,13 @@ namespace ValtaRa
 
                 for (int plIndex = 0; plIndex < 4; ++plIndex)
                 {
-                    if (DataMgr.Entities[plIndex].State == Entity.EntityState.Active)
+                    if (DataMgr.Entities[plIndex].State == DrawState.Active)
                     {
                         plSpheres[id].Center = DataMgr.Bodies[plIndex].Position;
                         
                         foreach (int prKey in DataMgr.ProjectileKeys)
                         {
-                            if (DataMgr.Entities[prKey].State == Entity.EntityState.Active)
+                            if (DataMgr.Entities[prKey].State == DrawState.Active)
                             {
                                 prSpheres[id].Center = DataMgr.Bodies[prKey].Position;
 
@@ -275,7 +276,7 @@ namespace ValtaRa
                 isAffinitySet[id] = true;
             }
 
-            while (true)
+            while (!disposing)
             {
                 // Block this thread until signaled by UpdateCollisions()
                 beginReportHandle[id].WaitOne();
@@ -288,7 +289,7 @@ namespace ValtaRa
                     foreach (int eKey in DataMgr.EnemyKeys[enemyType])
                     {
                         // Enemies with nonzero Y velocity are never reported.
-                        if (DataMgr.Entities[eKey].State == Entity.EntityState.Active
+                        if (DataMgr.Entities[eKey].State == DrawState.Active
                             && DataMgr.Bodies[eKey].Velocity.Y == 0) // Not Exploding
                         {
                             eSpheres[id].Center = DataMgr.Bodies[eKey].Position;
@@ -296,7 +297,7 @@ namespace ValtaRa
 
                             foreach (int prKey in DataMgr.ProjectileKeys)
                             {
-                                if (DataMgr.Entities[prKey].State == Entity.EntityState.Active)
+                                if (DataMgr.Entities[prKey].State == DrawState.Active)
                                 {
                                     prSpheres[id].Center = DataMgr.Bodies[prKey].Position;
 
@@ -334,7 +335,7 @@ namespace ValtaRa
                 isAffinitySet[id] = true;
             }
 
-            while (true)
+            while (!disposing)
             {
                 // Block this thread until signaled by UpdateCollisions()
                 beginReportHandle[id].WaitOne();
@@ -344,7 +345,7 @@ namespace ValtaRa
                 
                 foreach (int prKey in DataMgr.ProjectileKeys)
                 {
-                    if (DataMgr.Entities[prKey].State == Entity.EntityState.Active)
+                    if (DataMgr.Entities[prKey].State == DrawState.Active)
                     {
                         prSpheres[id].Center = DataMgr.Bodies[prKey].Position;
 
@@ -381,8 +382,8 @@ namespace ValtaRa
                 switch (report.collisionType)
                 {
                     case CollisionType.PlayerEnemy:
-                        if (DataMgr.Entities[report.index1].State == Entity.EntityState.Active
-                            && DataMgr.Entities[report.index2].State == Entity.EntityState.Active)
+                        if (DataMgr.Entities[report.index1].State == DrawState.Active
+                            && DataMgr.Entities[report.index2].State == DrawState.Active)
                         {
                             // The enemy is removed on contact whether or not the player survives.
                             DataMgr.Entities[report.index2].Deactivate();
@@ -403,8 +404,8 @@ namespace ValtaRa
                         break;
 
                     case CollisionType.PlayerProjectile:
-                        if (DataMgr.Entities[report.index1].State == Entity.EntityState.Active
-                            && DataMgr.Entities[report.index2].State == Entity.EntityState.Active)
+                        if (DataMgr.Entities[report.index1].State == DrawState.Active
+                            && DataMgr.Entities[report.index2].State == DrawState.Active)
                         {
                             if (DataMgr.Entities[report.index1].DamageHP(DataMgr.Entities[report.index2].ImpactDmg))
                             {
@@ -418,8 +419,8 @@ namespace ValtaRa
                         break;
 
                     case CollisionType.EnemyProjectile:
-                        if (DataMgr.Entities[report.index1].State == Entity.EntityState.Active
-                            && DataMgr.Entities[report.index2].State == Entity.EntityState.Active)
+                        if (DataMgr.Entities[report.index1].State == DrawState.Active
+                            && DataMgr.Entities[report.index2].State == DrawState.Active)
                         {
                             // Deactivated before damage, so any later report with this projectile
                             // fails the Active check.
@@ -442,7 +443,7 @@ namespace ValtaRa
                         break;
 
                     case CollisionType.ProjectileWall:
-                        if (DataMgr.Entities[report.index1].State == Entity.EntityState.Active)
+                        if (DataMgr.Entities[report.index1].State == DrawState.Active)
                         {
                             DataMgr.Entities[report.index1].Deactivate();
                         }
@@ -452,12 +453,15 @@ namespace ValtaRa
         }
 
         /// <summary>
-        /// The workers never leave their loops on their own, so Abort is what ends them.
+        /// The workers leave their loops after one last pass, once disposing is set.
         /// </summary>
         public override void Dispose()
         {
+            disposing = true;
+            for (int i = 0; i < 4; ++i)
+                beginReportHandle[i].Set();
             foreach (Thread asyncReportThread in collisionReportThreads)
-                asyncReportThread.Abort();
+                asyncReportThread.Join();
             base.Dispose();
         }
     }

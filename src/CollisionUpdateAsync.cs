@@ -25,7 +25,7 @@ namespace ValtaRa
             // Player - Enemy
             for (int plIndex = 0; plIndex < 4; ++plIndex)
             {
-                if (DataMgr.Entities[plIndex].State == Entity.EntityState.Active)
+                if (DataMgr.Entities[plIndex].State == DrawState.Active)
                 {
                     plSphere.Center = DataMgr.Bodies[plIndex].Position;
                     for (int enemyType = 0; enemyType < GameplayDefinitions.EnemyMaxCounts.Length; ++enemyType)
@@ -36,7 +36,7 @@ namespace ValtaRa
                             // Radius is half the X boundary scale, e.g. a scale X of 3 gives
                             // radius 1.5.
                             eSphere.Radius = GamePlayState.BoundaryScales[DataMgr.Entities[key].ScalingIndex].X * 0.5f;
-                            if (DataMgr.Entities[key].State == Entity.EntityState.Active)
+                            if (DataMgr.Entities[key].State == DrawState.Active)
                             {
                                 if (eSphere.Intersects(plSphere))
                                 {
@@ -67,7 +67,7 @@ namespace ValtaRa
                     {
                         // These checks sit inside the player loop, so they repeat per active
                         // player; the Active test skips projectiles an earlier pass removed.
-                        if (DataMgr.Entities[prKey].State == Entity.EntityState.Active)
+                        if (DataMgr.Entities[prKey].State == DrawState.Active)
                         {
                             prSphere.Center = DataMgr.Bodies[prKey].Position;
 
@@ -100,7 +100,7 @@ namespace ValtaRa
                             {
                                 foreach (int eKey in DataMgr.EnemyKeys[enemyType])
                                 {
-                                    if (DataMgr.Entities[eKey].State == Entity.EntityState.Active
+                                    if (DataMgr.Entities[eKey].State == DrawState.Active
                                         && DataMgr.Bodies[eKey].Velocity.Y == 0) // Not Exploding
                                     {
                                         eSphere.Center = DataMgr.Bodies[eKey].Position;
@@ -108,7 +108,7 @@ namespace ValtaRa
 
                                         // Rechecked because the wall test or an earlier enemy
                                         // category may already have removed this projectile.
-                                        if (DataMgr.Entities[prKey].State == Entity.EntityState.Active)
+                                        if (DataMgr.Entities[prKey].State == DrawState.Active)
                                         {
                                             if (eSphere.Intersects(prSphere))
                                             {

@@ -15,7 +15,7 @@ namespace ValtaRa
                 {
                     foreach (int key in DataMgr.EnemyKeys[modelCategory])
                     {
-                        if (DataMgr.Entities[key].State == Entity.EntityState.Active)
+                        if (DataMgr.Entities[key].State == DrawState.Active)
                         {
                             DataMgr.Entities[key].Move(gameTimeAsync);
                             DataMgr.Entities[key].Attack(gameTimeAsync);

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using ValtaRa.Threading;
+using ValtaRa.Gameplay;
 
 namespace ValtaRa
 {
@@ -14,7 +15,7 @@ namespace ValtaRa
             {
                 foreach (int key in DataMgr.ProjectileKeys)
                 {
-                    if (DataMgr.Entities[key].State == Entity.EntityState.Active)
+                    if (DataMgr.Entities[key].State == DrawState.Active)
                     {
                         // Set whenever at least one projectile is active this frame.
                         DataMgr.ProjectilesFired = true;

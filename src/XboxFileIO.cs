@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Resources;
 using System.Xml.Serialization;
-using Microsoft.Xna.Framework.Storage;
 using EasyStorage;
 using ValtaRa.Gameplay;
 

@@ -9,7 +9,7 @@ namespace ValtaRa.Gameplay
     /// Base for gameplay objects whose physics body is DataMgr.Bodies[Index], so Index must be a
     /// valid slot in that array before Activate or any Move call.
     /// </summary>
-    public abstract class Entity
+    public abstract partial class Entity
     {
         public DrawState State = DrawState.Inert;
         public int Index;
@@ -30,6 +30,7 @@ namespace ValtaRa.Gameplay
             Index = index;
             ModelIndex = modelIndex;
             ScalingIndex = scalingIndex;
+            Type = type;
 
             HP = hp;
             ImpactDmg = impactDmg;
