@@ -36,11 +36,8 @@ namespace ValtaRa
             }
             else
             {
-                // Once the timer expires, the MainMenu command is issued every frame, whether or
-                // not scores have loaded.
-                GameManager.CurrentCommand = MenuSystem.GUICommand.MainMenu;
                 // Scores load only when the save device is ready. Until then the state keeps
-                // polling while the menu switch goes ahead.
+                // polling, and the menu follows once the load has been queued.
                 if (!XboxFileIO.ScoresLoaded && XboxFileIO.CheckSaveDeviceReadiness())          // Load the high scores once the save device is ready
                 {
                     XboxFileIO.LoadScores();
