@@ -280,7 +280,9 @@ namespace ValtaRa.Gameplay
 
         private static void fillQueues()
         {
-            // add all projectiles to respective stacks
+            // add all projectiles to respective stacks, emptied first so a restart holds each once
+            InactivePlayerProjectileIndices.Clear();
+            InactiveEnemyProjectileIndices.Clear();
             foreach (int index in DataMgr.ProjectileKeys)
             {
                 // if player projectile, add to player stack
