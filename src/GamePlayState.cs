@@ -127,7 +127,7 @@ namespace ValtaRa
         Color fontEnergyColor;
         Vector3 tempLowEnergyColor = Vector3.One;
 
-        bool paused = true;
+        bool paused = false;
         bool ctrlDisconnect = false;
         bool playerSignedOut;
 
