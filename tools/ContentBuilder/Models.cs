@@ -156,7 +156,7 @@ namespace ContentBuilder
 
         static Mesh Floor()
         {
-            Mesh mesh = new Mesh { Color = new Vector3(0.15f, 0.15f, 0.2f) };
+            Mesh mesh = new Mesh { Color = new Vector3(0.03f, 0.03f, 0.05f) };
             for (int i = 0; i < segments; i++)
             {
                 mesh.Triangle(Vector3.Zero, onCircle(i, 1, 0), onCircle(i + 1, 1, 0), Vector3.UnitY);
@@ -278,7 +278,7 @@ namespace ContentBuilder
                         w.Write("");            // no texture
                         writeVector(w, mesh.Color);
                         writeVector(w, Vector3.Zero);
-                        writeVector(w, Vector3.One);
+                        writeVector(w, new Vector3(0.1f));
                         w.Write(16f);
                         w.Write(1f);
                         w.Write(false);
