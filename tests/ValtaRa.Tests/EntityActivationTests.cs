@@ -1,0 +1,108 @@
+using System;
+using Microsoft.Xna.Framework;
+using ValtaRa.Gameplay;
+using Xunit;
+
+namespace ValtaRa.Tests
+{
+    public class EntityActivationTests
+    {
+        [Fact]
+        public void PlayerShot_TakesAPlayerSlotAndFliesWhereThePlayerAims()
+        {
+            using (new TestArena())
+            {
+                TestArena.Place(0, new Vector3(3, 1, 4));
+                DataMgr.Entities[0].YRotation = MathHelper.PiOver2;     // aiming at -Z
+
+                EntityActivationMgr.ReportActivation(0, 0, ActivationType.Projectile);
+                EntityActivationMgr.ProcessActivationReports();
+
+                Assert.Equal(0, EntityActivationMgr.ActivationCount);
+                int shot = Array.FindIndex(DataMgr.Entities, 4, 900, e => e.State == DrawState.Active);
+                Assert.InRange(shot, 4, 803);
+                Assert.Equal(0, DataMgr.Entities[shot].ModelIndex);
+                Assert.Equal(0f, DataMgr.Bodies[shot].Velocity.X, 3);
+                Assert.Equal(-50f, DataMgr.Bodies[shot].Velocity.Z, 3);
+            }
+        }
+
+        [Fact]
+        public void EnemyShots_ComeFromTheEnemyPool_AndMissilesAimAtTheirTarget()
+        {
+            using (new TestArena())
+            {
+                int roller = DataMgr.EnemyKeys[4][0];                   // model 8
+                TestArena.Place(roller, new Vector3(10, 1, 0));
+                TestArena.Place(2, new Vector3(10, 1, 10));
+
+                EntityActivationMgr.ReportActivation(roller, 2, ActivationType.Projectile);
+                EntityActivationMgr.ProcessActivationReports();
+
+                int shot = Array.FindIndex(DataMgr.Entities, 4, 900, e => e.State == DrawState.Active);
+                Assert.InRange(shot, 804, 903);
+                Assert.Equal(8, DataMgr.Entities[shot].ModelIndex);
+                Vector3 direction = Vector3.Normalize(DataMgr.Bodies[shot].Velocity);
+                Assert.Equal(1f, direction.Z, 3);
+            }
+        }
+
+        [Fact]
+        public void SpreadShot_FiresFiveProjectilesFiveDegreesApart()
+        {
+            using (new TestArena())
+            {
+                TestArena.Place(1, Vector3.Zero);
+
+                EntityActivationMgr.ReportActivation(1, 1, ActivationType.SpreadFireProjectile);
+                EntityActivationMgr.ProcessActivationReports();
+
+                float[] angles = Array.ConvertAll(Array.FindAll(DataMgr.Entities, e => e is ProjectileEntity && e.State == DrawState.Active),
+                    e => MathHelper.ToDegrees(e.YRotation));
+                Array.Sort(angles);
+                Assert.Equal(new[] { -10f, -5f, 0f, 5f, 10f }, Array.ConvertAll(angles, a => (float)Math.Round(a, 3)));
+            }
+        }
+
+        [Fact]
+        public void SpentProjectiles_GoBackToTheirPool_AndAnEmptyPoolThrows()
+        {
+            using (new TestArena())
+            {
+                for (int i = 0; i < 800; i++)
+                {
+                    EntityActivationMgr.GetPlayerProjectileIndex();
+                }
+                Assert.Throws<Exception>(() => EntityActivationMgr.GetPlayerProjectileIndex());
+
+                DataMgr.Entities[57].ModelIndex = 3;
+                DataMgr.Entities[57].Deactivate();
+                Assert.Equal(57, EntityActivationMgr.GetPlayerProjectileIndex());
+
+                // The spent projectile also leaves an explosion where it was.
+                DataMgr.Bodies[57].Position = new Vector3(5, 1, 5);
+                EntityActivationMgr.ProcessActivationReports();
+                Assert.True(DataMgr.Emitters[57].Start);
+                Assert.Equal(new Vector3(5, 1, 5), DataMgr.Emitters[57].Position);
+            }
+        }
+
+        [Fact]
+        public void Reports_BeyondTheFirstCapacity_AreAllKept()
+        {
+            using (new TestArena())
+            {
+                int capacity = EntityActivationMgr.Activations.Length;
+                for (int i = 0; i <= capacity; i++)
+                {
+                    EntityActivationMgr.ReportActivation(i % 4, i % 4, ActivationType.ExplosionEmitter);
+                }
+                Assert.Equal(capacity + 1, EntityActivationMgr.ActivationCount);
+
+                EntityActivationMgr.ProcessActivationReports();
+                Assert.Equal(0, EntityActivationMgr.ActivationCount);
+                Assert.True(DataMgr.Emitters[3].Start);
+            }
+        }
+    }
+}
