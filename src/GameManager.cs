@@ -229,9 +229,12 @@ namespace ValtaRa
 								//terminate game
 								Exit();
 								break;
-							// The restart also hides the menu so play resumes at once.
+							// The restart hides the menu and keeps a game in progress, so play
+							// resumes at once, with its music.
 							case GUICommand.RestartGame:
 								gamePlayState.RestartGame();
+								GameInProgress = true;
+								SoundMgr.PlayGameplayMusic();
 								ShowMainMenu = false;
 								break;
 						}
