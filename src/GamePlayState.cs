@@ -382,6 +382,7 @@ namespace ValtaRa
         {
             gameStarted = false;
             gameOver = false;
+            gameOverTimer = TimeSpan.Zero;
             paused = false;
             GameManager.GameInProgress = false;
 
