@@ -105,6 +105,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         internal static void OnSignedOut(SignedInGamer gamer)
         {
+            Gamer.SignedInGamers.Remove(gamer);
             if (SignedOut != null)
             {
                 SignedOut(null, new SignedOutEventArgs(gamer));
