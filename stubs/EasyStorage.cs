@@ -55,7 +55,8 @@ namespace EasyStorage
         /// The folder that holds the containers; by default one in the user's local data.
         /// </summary>
         public static string RootPath { get; set; } = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ValtaRa", "SaveDevice");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+            "ValtaRa", "SaveDevice");
 
         // Raised by a device selector or a removed storage unit, neither of which exists here.
 #pragma warning disable 67
