@@ -57,14 +57,22 @@ namespace ValtaRa.Graphics
 		public static void DrawModel(InstancingTechnique technique, Microsoft.Xna.Framework.Graphics.Model model, Matrix[] modelBones, int arrayToUse, ref Matrix view, ref Matrix projection,
 			ref Vector3 diffuseColor)
 		{
-			if(Instances.Count(arrayToUse) == 0) return;
-			Matrix[] instances;
-			Instances.GetArray(arrayToUse, out instances);
+			// GetArray resets the count, so it is read first; only the matrices added count.
+			int count = Instances.Count(arrayToUse);
+			if(count == 0) return;
+			Matrix[] matrices;
+			Instances.GetArray(arrayToUse, out matrices);
 
-			// Sized from Instances.Count, while the upload and the draw use instances.Length; the
-			// two must agree or SetData overruns the buffer.
+			// Each matrix becomes one instance of the instancing vertex, drawn in the colour of
+			// its array (blue, green, red, violet are the effect's colours 0 to 3).
+			VertexInstanceWorldColorIndex[] instances = new VertexInstanceWorldColorIndex[count];
+			for(int i = 0; i < count; i++)
+			{
+				instances[i] = new VertexInstanceWorldColorIndex(arrayToUse, 1, 1f, matrices[i]);
+			}
+
 			if(instanceVertexBuffer == null ||
-				Instances.Count(arrayToUse) > instanceVertexBuffer.VertexCount)
+				count > instanceVertexBuffer.VertexCount)
 			{
 				if(instanceVertexBuffer != null)
 				{
@@ -75,7 +83,7 @@ namespace ValtaRa.Graphics
 				// allocate a bigger vertex buffer to hold all the data.
 				instanceVertexBuffer = new DynamicVertexBuffer(device,
 															   VertexInstanceWorldColorIndex.VertexDeclaration,
-															   Instances.Count(arrayToUse),
+															   count,
 															   BufferUsage.WriteOnly);
 			}
 
