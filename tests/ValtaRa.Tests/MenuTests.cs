@@ -32,6 +32,7 @@ namespace ValtaRa.Tests
         [Fact]
         public void Start_ShowsTheSplashForFiveSeconds_ThenAMessage_ThenTheMenuWithItsMusic()
         {
+            Assert.Equal((4, 1, 21, 11), (AssetManager.Fonts.Count, AssetManager.Effects.Count, AssetManager.Images.Count, AssetManager.Models.Count));
             Assert.InRange(game.StartUpSeconds, 5.0, 5.2);
             Assert.Equal(0, Count(game.SplashScreen, Yellow));
             Assert.True(Count(game.StartUpMessageScreen, Yellow) > 500);
@@ -113,8 +114,11 @@ namespace ValtaRa.Tests
             int x = Definitions.TitleSafeX, y = Definitions.TitleSafeY, width = Definitions.TitleSafeWidth;
             try
             {
+                game.Press(Keys.Down);
+                int before = Count(game.Screen("options"), Yellow);
                 game.Choose("Adjust HUD for TV");
                 Assert.True(game.MenuItems[2].Show);
+                Assert.True(Count(game.Screen("options-hud"), Yellow) > before + 2000);
                 game.Press(Keys.NumPad6);
                 game.Press(Keys.NumPad2);
                 game.Press(Keys.X);

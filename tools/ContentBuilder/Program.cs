@@ -54,7 +54,8 @@ namespace ContentBuilder
             WriteTexture("Images/button", 32, 16, grey);
             WriteTexture("Images/btnArrowLeft", 16, 16, grey);
             WriteTexture("Images/btnArrowRight", 16, 16, grey);
-            WriteTexture("Images/hudElements", 16, 9, grey);
+            // The HUD picture lies over the options screen's help text, so it lets it through.
+            WriteTexture("Images/hudElements", 16, 9, new byte[] { 51, 51, 51, 102 });
             WriteTexture("Images/instructionsXbox", 160, 90, grey);
 
             Models.WriteAll();
