@@ -329,9 +329,9 @@ namespace ValtaRa
                 DataMgr.ProjectileKeys[p - i] = p;
                 DataMgr.Entities[p] = new ProjectileEntity(p, 10, 3, 1, GameplayDefinitions.GetPlayerProjectileDmg(), 50, ActivationType.Projectile);
 
-                // The test is on the global index p, not on p - 4, so slots 800..903 (104 slots)
-                // get the enemy projectile damage.
-                if (p >= 800)
+                // The last 100 slots, 804..903, are the enemies' (EntityActivationMgr's pools split
+                // there), so they get the enemy projectile damage.
+                if (p - i >= 800)
                 {
                     DataMgr.Entities[p].ImpactDmg = GameplayDefinitions.GetEnemyProjectileDmg();
                 }

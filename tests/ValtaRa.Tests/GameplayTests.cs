@@ -70,6 +70,14 @@ namespace ValtaRa.Tests
         }
 
         [Fact]
+        public void ProjectileSlots_CarryTheDamageOfTheSideWhosePoolTheyAreIn()
+        {
+            newGame();
+            Assert.Equal(GameplayDefinitions.GetPlayerProjectileDmg(), DataMgr.Entities[803].ImpactDmg);
+            Assert.Equal(GameplayDefinitions.GetEnemyProjectileDmg(), DataMgr.Entities[804].ImpactDmg);
+        }
+
+        [Fact]
         public void Join_PutsPlayerOneAtItsStart_AndWavesComeFromTheWall()
         {
             join();
