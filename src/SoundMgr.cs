@@ -129,8 +129,16 @@ namespace ValtaRa
                 }
                 emitter.Position = position;
                 instance.Apply3D(listener, emitter);
-                instance.Play();
-                playing3D.Add(instance);
+                try
+                {
+                    instance.Play();
+                    playing3D.Add(instance);
+                }
+                catch (InstancePlayLimitException)
+                {
+                    // As with PlaySound, a cue that finds every voice busy is not heard.
+                    instance.Dispose();
+                }
             }
         }
 
