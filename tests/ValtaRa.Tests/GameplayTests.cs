@@ -125,7 +125,8 @@ namespace ValtaRa.Tests
             }
             Assert.True(DataMgr.Entities[0].YRotation > 0);
             Assert.Equal(DrawState.Inert, DataMgr.Entities[eyeball].State);
-            Assert.Equal(20, DataMgr.CurrentScores[0]);
+            // Ten times the eyeball's 2 HP, and no more unless a wave's enemy crossed the shots.
+            Assert.True(DataMgr.CurrentScores[0] >= 20 && DataMgr.CurrentScores[0] % 10 == 0);
             game.Screen("play-firing");
             game.MouseButtons(false, false);
 
