@@ -30,11 +30,10 @@ namespace ValtaRa
         /// <summary>
         /// The display modes the adapter offers, as GameManager chose them.
         /// </summary>
-        public static List<DisplayMode> DisplayModes { get; private set; }
+        static List<DisplayMode> displayModes = new List<DisplayMode>();
 
         static Definitions()
         {
-            DisplayModes = new List<DisplayMode>();
             SetScreenDimensions(1280, 720);
         }
 
@@ -54,7 +53,7 @@ namespace ValtaRa
 
         public static void SetDisplayModes(List<DisplayMode> displayModes)
         {
-            DisplayModes = displayModes;
+            Definitions.displayModes = displayModes;
         }
     }
 }

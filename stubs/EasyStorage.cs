@@ -17,11 +17,11 @@ namespace EasyStorage
 
     public static class EasyStorageSettings
     {
-        public static Language[] SupportedLanguages { get; private set; }
+        static Language[] supportedLanguages;
 
         public static void SetSupportedLanguages(params Language[] languages)
         {
-            SupportedLanguages = languages;
+            supportedLanguages = languages;
         }
     }
 
