@@ -104,7 +104,7 @@ namespace ValtaRa.Tests
         public void Play_MovesAimsFiresAndScores_AndContactHurts()
         {
             join();
-            DataMgr.Entities[0].HP = 100;
+            DataMgr.Entities[0].HP = 1000000;                       // the waves are not part of this test
 
             game.Hold(Keys.D, true);
             game.Seconds(0.5);
@@ -118,6 +118,7 @@ namespace ValtaRa.Tests
             DataMgr.Bodies[0].Position = new Vector3(0, 1, 0);
             int eyeball = enemyAt(1, new Vector3(0, 1, -10));
             Mouse.SetPosition(640, 100);
+            game.Frames(2);
             game.MouseButtons(true, false);
             for (int frame = 0; frame < 30 && DataMgr.Entities[eyeball].State == DrawState.Active; frame++)
             {
@@ -139,6 +140,7 @@ namespace ValtaRa.Tests
             game.Seconds(1);
             Assert.True(DataMgr.Entities[0].ExtraFloats[1] > drained + 0.9f);
 
+            DataMgr.Entities[0].HP = 100;
             int firefly = enemyAt(0, DataMgr.Bodies[0].Position + new Vector3(0.5f, 0, 0));
             game.Frames(1);
             Assert.Equal(DrawState.Inert, DataMgr.Entities[firefly].State);

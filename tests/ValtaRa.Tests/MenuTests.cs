@@ -39,6 +39,7 @@ namespace ValtaRa.Tests
             Assert.Equal(0, Count(game.StartUpMessageScreen, Red));
 
             game.ToMainMenu();
+            game.Frames(1, true);
             Color[] menu = game.Screen("main-menu");
             Assert.True(Count(menu, Red) > 5000);
             Assert.True(Count(menu, Yellow) > 500);
@@ -79,7 +80,7 @@ namespace ValtaRa.Tests
             game.ToMainMenu();
             game.Choose("Instructions");
             Assert.IsType<InstructionsMenuState>(game.Menu);
-            game.Frames(1);
+            game.Frames(1, true);
             Color[] screen = game.Screen("instructions");
             Func<int, int, Color> at = (x, y) => screen[y * 1280 + x];
             // 960 wide from x = 160; the 16:9 picture is 540 high from y = 90.

@@ -173,6 +173,7 @@ namespace ValtaRa.Tests
             for (int i = 0; i < count; i++)
             {
                 pumpEvents.Invoke(platform, null);
+                FrameworkDispatcher.Update();           // as Game.Tick does: frees finished sounds
                 gameTime.ElapsedGameTime = step;
                 gameTime.TotalGameTime += step;
                 Update(gameTime);
