@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using ValtaRa.Gameplay;
+using ValtaRa.Threading;
 using Xunit;
 
 namespace ValtaRa.Tests
@@ -10,13 +11,15 @@ namespace ValtaRa.Tests
     /// </summary>
     public class CollisionTests
     {
-        static void runCollisionFrame()
+        /// <summary>
+        /// Runs one frame of an update task on its own thread, then ends the task.
+        /// </summary>
+        public static void RunOneFrame(UpdateAsyncTask task)
         {
-            BetterCollisionUpdateAsync collisions = new BetterCollisionUpdateAsync();
-            collisions.Initialize(1);
-            collisions.BeginUpdateAsync(new GameTime());
-            collisions.EndUpdateAsync();
-            collisions.Dispose();
+            task.Initialize(1);
+            task.BeginUpdateAsync(new GameTime());
+            task.EndUpdateAsync();
+            task.Dispose();
         }
 
         [Fact]
@@ -51,7 +54,7 @@ namespace ValtaRa.Tests
                 DataMgr.Entities[wide].ModelIndex = 3;
                 TestArena.Place(wide, new Vector3(30, 1, 40));
 
-                runCollisionFrame();
+                RunOneFrame(new BetterCollisionUpdateAsync());
 
                 Assert.Equal(DrawState.Inert, DataMgr.Entities[firefly].State);
                 Assert.Equal(100 - 6, DataMgr.Entities[0].HP);
@@ -85,7 +88,7 @@ namespace ValtaRa.Tests
                 int rammer = DataMgr.EnemyKeys[3][0];                   // big bouncer, impact 15
                 TestArena.Place(rammer, new Vector3(1, 1, 0));
 
-                runCollisionFrame();
+                RunOneFrame(new BetterCollisionUpdateAsync());
 
                 Assert.Equal(DrawState.Inert, DataMgr.Entities[0].State);
                 Assert.True(DataMgr.PlayersDead[0]);

@@ -260,11 +260,7 @@ namespace ValtaRa.Tests
                 DataMgr.Entities[shot].ImpactDmg = 2;
                 TestArena.Place(shot, new Vector3(-20, 1, 0.5f));
 
-                CollisionUpdateAsync collisions = new CollisionUpdateAsync();
-                collisions.Initialize(1);
-                collisions.BeginUpdateAsync(new GameTime());
-                collisions.EndUpdateAsync();
-                collisions.Dispose();
+                CollisionTests.RunOneFrame(new CollisionUpdateAsync());
 
                 Assert.Equal(DrawState.Inert, DataMgr.Entities[firefly].State);
                 Assert.Equal(100 - GameplayDefinitions.GetEnemyImpactDmg(4), DataMgr.Entities[0].HP);
