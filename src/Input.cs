@@ -17,9 +17,10 @@ namespace ValtaRa
     /// Reads the four gamepads and the keyboard once a frame: Begin before the frame's update, End
     /// after it. "RP" means released last frame and pressed now, "PR" pressed last frame and
     /// released now. While no gamepad is connected at slot 0, the keyboard and mouse drive that
-    /// slot as if they were its pad: Enter A, Escape B, X X, Y Y, keypad 8/2/4/6 the D-pad,
-    /// W/A/S/D the left stick, the left mouse button held the right stick (towards the cursor
-    /// from the screen centre) and the right mouse button LeftShoulder.
+    /// slot as if they were its pad: Enter A, Escape B, X X, Y Y, keypad 8/2/4/6 the D-pad, the
+    /// left mouse button held the right stick (towards the cursor from the screen centre) and the
+    /// right mouse button LeftShoulder. The keyboard player moves with W/A/S/D and aims with the
+    /// mouse in PlayerEntity itself.
     /// </summary>
     public static class Input
     {
@@ -160,12 +161,6 @@ namespace ValtaRa
         {
             MouseState mouse = Mouse.GetState();
 
-            Vector2 leftStick = Vector2.Zero;
-            if (currKS.IsKeyDown(Keys.W)) leftStick.Y += 1;
-            if (currKS.IsKeyDown(Keys.S)) leftStick.Y -= 1;
-            if (currKS.IsKeyDown(Keys.A)) leftStick.X -= 1;
-            if (currKS.IsKeyDown(Keys.D)) leftStick.X += 1;
-
             Vector2 rightStick = Vector2.Zero;
             if (mouse.LeftButton == ButtonState.Pressed)
             {
@@ -189,7 +184,7 @@ namespace ValtaRa
                 currKS.IsKeyDown(Keys.NumPad4) ? ButtonState.Pressed : ButtonState.Released,
                 currKS.IsKeyDown(Keys.NumPad6) ? ButtonState.Pressed : ButtonState.Released);
 
-            return new GamePadState(new GamePadThumbSticks(leftStick, rightStick), new GamePadTriggers(0f, 0f),
+            return new GamePadState(new GamePadThumbSticks(Vector2.Zero, rightStick), new GamePadTriggers(0f, 0f),
                 new GamePadButtons(buttons), dPad);
         }
     }

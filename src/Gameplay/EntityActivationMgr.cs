@@ -152,8 +152,10 @@ namespace ValtaRa.Gameplay
                         // activate entity
                         DataMgr.Entities[report.Index].Activate();
 
-                        // set gamepad
-                        if (Input.GetCurrGPS(report.Index).IsConnected)
+                        // set keyboard or gamepad
+                        if (Input.GetDevice(report.Index) == InputDevice.KeyboardMouse)
+                            ((PlayerEntity)DataMgr.Entities[report.Index]).SetKeyboard();
+                        else if (Input.GetCurrGPS(report.Index).IsConnected)
                         {
                             PlayerEntity p = (PlayerEntity)DataMgr.Entities[report.Index];
                             p.SetGamepad();

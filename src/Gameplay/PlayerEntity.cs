@@ -10,8 +10,8 @@ namespace ValtaRa.Gameplay
 
         public void SetKeyboard()
         {
-            // Slot 0 chooses between keyboard and gamepad control, but Move and Attack read only
-            // the gamepad.
+            // Slot 0 chooses between keyboard and gamepad movement; Attack reads the gamepad state
+            // that Input maps the mouse buttons onto.
             extraBools[0] = true;
         }
         public void SetGamepad()
@@ -44,12 +44,15 @@ namespace ValtaRa.Gameplay
         }
 
         /// <summary>
-        /// Per frame behavior for player. Moves according to gamepad input.
+        /// Per frame behavior for player. Moves according to keyboard or gamepad input.
         /// </summary>
         /// <param name="gameTime"></param>
         public override void Move(GameTime gameTime)
         {
-            GamepadMovement(gameTime);
+            if (extraBools[0])
+                KeyboardMovement(gameTime);
+            else
+                GamepadMovement(gameTime);
         }
 
         /// <summary>

@@ -119,12 +119,14 @@ namespace ValtaRa.Tests
             int eyeball = enemyAt(1, new Vector3(0, 1, -10));
             Mouse.SetPosition(640, 100);
             game.Frames(2);
+            // The mouse aims with no button held, and the cursor is kept within 90 pixels of the centre.
+            Assert.Equal(MathHelper.PiOver2, DataMgr.Entities[0].YRotation, 3);
+            Assert.Equal(new Point(640, 270), Mouse.GetState().Position);
             game.MouseButtons(true, false);
             for (int frame = 0; frame < 30 && DataMgr.Entities[eyeball].State == DrawState.Active; frame++)
             {
                 game.Frames(1, true, 1000.0 / 30);
             }
-            Assert.True(DataMgr.Entities[0].YRotation > 0);
             Assert.Equal(DrawState.Inert, DataMgr.Entities[eyeball].State);
             // Ten times the eyeball's 2 HP, and no more unless a wave's enemy crossed the shots.
             Assert.True(DataMgr.CurrentScores[0] >= 20 && DataMgr.CurrentScores[0] % 10 == 0);
