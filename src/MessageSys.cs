@@ -48,7 +48,7 @@ namespace ValtaRa
                 }
                 else
                 {
-                    // The text width is used as the X position, not to centre the text.
+                    // The text is centred across the screen.
                     messageSize = font.MeasureString(Message).X;
 
                     // draw black background
@@ -61,7 +61,7 @@ namespace ValtaRa
                     GameManager.spriteBatch.DrawString(
                         font,
                         Message,
-                        new Vector2(messageSize, Definitions.ScreenHeight / 2),
+                        new Vector2((Definitions.ScreenWidth - messageSize) / 2, Definitions.ScreenHeight / 2),
                         Color.Yellow);
                 }
             }
