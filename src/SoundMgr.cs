@@ -128,10 +128,11 @@ namespace ValtaRa
                     instance.Pitch = MathHelper.Clamp(value / 12f, -1f, 1f);
                 }
                 emitter.Position = position;
-                instance.Apply3D(listener, emitter);
                 try
                 {
+                    // The instance has a voice to place only once it plays.
                     instance.Play();
+                    instance.Apply3D(listener, emitter);
                     playing3D.Add(instance);
                 }
                 catch (InstancePlayLimitException)

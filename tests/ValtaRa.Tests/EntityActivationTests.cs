@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using ValtaRa.Gameplay;
 using Xunit;
 
@@ -61,6 +65,29 @@ namespace ValtaRa.Tests
                     e => MathHelper.ToDegrees(e.YRotation));
                 Array.Sort(angles);
                 Assert.Equal(new[] { -10f, -5f, 0f, 5f, 10f }, Array.ConvertAll(angles, a => (float)Math.Round(a, 3)));
+            }
+        }
+
+        delegate void GetSource3f(int source, int param, out float x, out float y, out float z);
+
+        [Fact]
+        public void AnEnemySpawnsOnTheWall_AndItsSoundIsPlacedThereFromTheListener()
+        {
+            using (new TestArena())
+            {
+                int eyeball = DataMgr.EnemyKeys[1][0];
+                SoundMgr.UpdateListenerPosition(new Vector3(10, 1, 0));
+
+                EntityActivationMgr.ReportActivation(eyeball, eyeball, ActivationType.Enemy);
+                EntityActivationMgr.ProcessActivationReports();
+
+                Vector3 spawn = DataMgr.Bodies[eyeball].Position;
+                Assert.InRange(new Vector2(spawn.X, spawn.Z).Length(), 40f, 44f);
+                SoundEffectInstance cue = TestGame.Field<List<SoundEffectInstance>>(typeof(SoundMgr), "playing3D").Last();
+                IntPtr openAL = TestGame.Field<IntPtr>(typeof(Game).Assembly.GetType("MonoGame.OpenAL.AL"), "NativeLibrary");
+                Marshal.GetDelegateForFunctionPointer<GetSource3f>(NativeLibrary.GetExport(openAL, "alGetSource3f"))(
+                    TestGame.Field<int>(cue, "SourceId"), 0x1004, out float x, out float y, out float z);     // AL_POSITION
+                Assert.Equal(spawn - new Vector3(10, 1, 0), new Vector3(x, y, z));
             }
         }
 
