@@ -14,7 +14,7 @@ namespace ValtaRa.Tests
         /// <summary>
         /// Runs one frame of an update task on its own thread, then ends the task.
         /// </summary>
-        public static void RunOneFrame(UpdateAsyncTask task)
+        internal static void RunOneFrame(UpdateAsyncTask task)
         {
             task.Initialize(1);
             task.BeginUpdateAsync(new GameTime());
