@@ -999,6 +999,7 @@ namespace ValtaRa
                     {
                         paused = true;
 
+                        // RestartGame switches to the menu itself.
                         if (gameOver)
                         {
                             paused = false;
@@ -1006,8 +1007,10 @@ namespace ValtaRa
                             RestartGame();
                             SoundMgr.PlayMenuMusic();
                         }
-
-                        GameManager.SwitchState();
+                        else
+                        {
+                            GameManager.SwitchState();
+                        }
 
                         menuCameraPosition = new Vector3(0, 30, 72);
                         menuCameraLookAt = new Vector3(0, 0, 18);
@@ -1080,6 +1083,9 @@ namespace ValtaRa
         void playerConfirmSignOut()
         {
             playerSignedOut = false;
+            // Only a player in play is counted among the active players.
+            if (DataMgr.Entities[IndexOfQuitter].State == DrawState.Active)
+                DataMgr.NumActivePlayers--;
             DataMgr.Entities[IndexOfQuitter].Deactivate();
             DataMgr.PlayersDead[IndexOfQuitter] = false;
             playerTimers[IndexOfQuitter] = GameplayDefinitions.PlayerRespawnDelay;
@@ -1087,7 +1093,6 @@ namespace ValtaRa
             Scores.AddScore(DataMgr.PlayerNames[IndexOfQuitter].ToString(), DataMgr.CurrentScores[IndexOfQuitter]);
             DataMgr.PlayerNames[IndexOfQuitter].Length = 0;
             DataMgr.PlayerNames[IndexOfQuitter].Append("Sign In");
-            DataMgr.NumActivePlayers--;
         }
 
         /// <summary>

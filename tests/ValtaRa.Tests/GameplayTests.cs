@@ -170,6 +170,16 @@ namespace ValtaRa.Tests
             Assert.False(GameManager.GameInProgress);
             Assert.False(DataMgr.PlayersDead[0]);
             Assert.Equal(0, DataMgr.CurrentScores[0]);
+
+            // A pad's Back on the game-over screen goes straight to the menu.
+            join();
+            DataMgr.Entities[0].HP = 1;
+            enemyAt(0, DataMgr.Bodies[0].Position + new Vector3(0.5f, 0, 0));
+            game.Frames(2);
+            TestGame.Field<Buttons[]>(typeof(Input), "currButtons")[0] |= Buttons.Back;
+            game.Play.Update(new GameTime());
+            Assert.True(GameManager.ShowMainMenu);
+            Assert.False(GameManager.GameInProgress);
         }
 
         [Fact]
@@ -243,6 +253,12 @@ namespace ValtaRa.Tests
         {
             join();
             DataMgr.CurrentScores[0] = 234567;
+
+            // A profile that signs out without having joined leaves player one playing.
+            SignedInGamer.OnSignedOut(new SignedInGamer("Two", PlayerIndex.Two));
+            game.Seconds(5.1);
+            Assert.Equal(1, DataMgr.NumActivePlayers);
+            Assert.False(TestGame.Field<bool>(game.Play, "gameOver"));
 
             SignedInGamer.OnSignedOut(Gamer.SignedInGamers[0]);
             Assert.True(paused);
