@@ -100,7 +100,8 @@ namespace ValtaRa.Gameplay
 		private void UpwardForceActivation()
 		{
 			// Random upward kick: Y speed is a whole number from 6 to 9, and X and Z fall in the
-			// range 0 to 7.
+			// range 0 to 7. The minion is ejected again, so it falls before it chases.
+			extraBools[0] = true;
 			DataMgr.Bodies[Index].Velocity = new Microsoft.Xna.Framework.Vector3(
 				(float)Rand.NextDouble() * 7,
 				(float)Rand.Next(6, 10),
@@ -243,9 +244,10 @@ namespace ValtaRa.Gameplay
 			else if(extraFloats[1] <= 0)
 			{
 				// The upper bound is exclusive, so each component falls in the range -100 to 99;
-				// both being zero is possible and would make Normalize produce NaN.
+				// when both are zero the enemy keeps its heading.
 				Vector3 velocity = new Vector3(Rand.Next(-100, 100), 0, Rand.Next(-100, 100));
-				DataMgr.Bodies[Index].Velocity = Vector3.Normalize(velocity) * Speed;
+				if(velocity != Vector3.Zero)
+					DataMgr.Bodies[Index].Velocity = Vector3.Normalize(velocity) * Speed;
 				extraFloats[1] = (float)(Rand.NextDouble() + .25);
 			}
 		}
@@ -317,9 +319,8 @@ namespace ValtaRa.Gameplay
 		private int getClosestPlayer()
 		{
 			int closestPlayer = 0;
-			// Distances are squared, so only players closer than about 44.7 units count; if none
-			// are, player 0 is the target.
-			float closestDistance = 2000;
+			// The nearest active player is the target; player 0 only when none is active.
+			float closestDistance = float.MaxValue;
 			for(int i = 0; i < 4; i++)
 			{
 				if(DataMgr.Entities[i].State == DrawState.Active)

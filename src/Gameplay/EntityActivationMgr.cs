@@ -110,9 +110,10 @@ namespace ValtaRa.Gameplay
                     InactiveEnemyProjectileIndices.Enqueue(index);
                     break;
                 case DeactivationType.Enemy1:
-                    // Each enemy deactivation counts down the wave's remaining enemies.
+                    // Each enemy deactivation counts down the wave's remaining enemies. Ejected
+                    // minions (above 1203) go back to the wealth pool they were taken from.
                     WaveManagement.DecrementCurrentRemaining();
-                    InactiveEnemyIndices[0].Enqueue(index);
+                    InactiveEnemyIndices[index > 1203 ? 5 : 0].Enqueue(index);
                     break;
                 case DeactivationType.Enemy2:
                     WaveManagement.DecrementCurrentRemaining();

@@ -292,7 +292,7 @@ namespace ValtaRa.Gameplay
                 {
                     if (enemiesToSpawn[i] > 0)
                     {
-                        for (int j = 0; j < DataMgr.NumActivePlayers; ++j)
+                        for (int j = 0; j < DataMgr.NumActivePlayers && enemiesToSpawn[i] > 0; ++j)
                         {
                             //Only spawn enemies at the players
                             int index = EntityActivationMgr.GetEnemyIndex(i+4, ActivationType.Enemy);           //+4 for type 5 being in type 1
@@ -390,6 +390,7 @@ namespace ValtaRa.Gameplay
             enemiesToSpawn[0] = enemiesToSpawn[1] = enemiesToSpawn[2] = enemiesToSpawn[3] = enemiesToSpawn[4] = 0;
 
             conditionTimer = TimeSpan.Zero;
+            currentCondition = waveConditions[0];
 
             beginNextWave();
         }

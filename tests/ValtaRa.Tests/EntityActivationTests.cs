@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -111,6 +112,67 @@ namespace ValtaRa.Tests
                 EntityActivationMgr.ProcessActivationReports();
                 Assert.True(DataMgr.Emitters[57].Start);
                 Assert.Equal(new Vector3(5, 1, 5), DataMgr.Emitters[57].Position);
+            }
+        }
+
+        [Fact]
+        public void ABigBounderBreaksIntoMinions_ThatFlyOutEachTime_AndGoBackToTheirPool()
+        {
+            using (new TestArena())
+            {
+                TestArena.Place(0, Vector3.Zero);
+                int bounder = DataMgr.EnemyKeys[3][0];                  // model 7
+                TestArena.Place(bounder, new Vector3(10, 1, 0));
+                DataMgr.Entities[bounder].Deactivate();
+                EntityActivationMgr.ProcessActivationReports();
+
+                int[] minions = DataMgr.EnemyKeys[5].Where(k => DataMgr.Entities[k].State == DrawState.Active).ToArray();
+                Assert.InRange(minions.Length, 3, 4);
+                int minion = minions[0];
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0));
+                for (int i = 0; i < 600 && DataMgr.Entities[minion].ExtraBools[0]; i++)
+                {
+                    DataMgr.Entities[minion].Move(frame);
+                    DataMgr.Bodies[minion].Integrate(1 / 60f);
+                }
+                Assert.False(DataMgr.Entities[minion].ExtraBools[0]);
+
+                foreach (int m in minions)
+                {
+                    DataMgr.Entities[m].Deactivate();
+                }
+                Assert.Equal(200, EntityActivationMgr.InactiveEnemyIndices[5].Count);
+                Assert.Equal(60, EntityActivationMgr.InactiveEnemyIndices[0].Count);
+
+                // When the landed minion is ejected again, it flies out again.
+                while (EntityActivationMgr.GetEnemyIndex(4, ActivationType.EjectedObjects) != minion)
+                {
+                }
+                EntityActivationMgr.ReportActivation(minion, 4, ActivationType.EjectedObjects);
+                EntityActivationMgr.ProcessActivationReports();
+                DataMgr.Entities[minion].Move(frame);
+                Assert.True(DataMgr.Bodies[minion].Velocity.Y >= 6);
+            }
+        }
+
+        [Fact]
+        public void AWaveSpawnsEachPendingEnemyOnce_HoweverManyPlayersThereAre()
+        {
+            using (new TestArena())
+            {
+                DataMgr.NumActivePlayers = 2;
+                WaveManagement.Reset();
+                int[] pending = TestGame.Field<int[]>(typeof(WaveManagement), "enemiesToSpawn");
+                Array.Clear(pending);
+                pending[3] = 1;
+                // The eight-second condition holds the next wave back.
+                typeof(WaveManagement).GetField("currentCondition", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, TestGame.Field<Array>(typeof(WaveManagement), "waveConditions").GetValue(6));
+
+                WaveManagement.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1)));
+                Assert.Equal(1, EntityActivationMgr.ActivationCount);
+                Assert.Equal(0, pending[3]);
+                WaveManagement.Reset();
             }
         }
 
