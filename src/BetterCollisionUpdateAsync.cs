@@ -453,7 +453,8 @@ namespace ValtaRa
         }
 
         /// <summary>
-        /// The workers leave their loops after one last pass, once disposing is set.
+        /// The workers leave their loops after one last pass, once disposing is set; then their wait
+        /// handles are closed.
         /// </summary>
         public override void Dispose()
         {
@@ -463,6 +464,11 @@ namespace ValtaRa
             foreach (Thread asyncReportThread in collisionReportThreads)
                 asyncReportThread.Join();
             base.Dispose();
+            for (int i = 0; i < 4; ++i)
+            {
+                beginReportHandle[i].Close();
+                endReportHandle[i].Close();
+            }
         }
     }
 }

@@ -92,9 +92,9 @@ namespace ValtaRa.Physics
                 // positions stay where they were until Position is set again.
                 if (this.Alpha <= 0f)
                 {
-                    this.End = true;
                     this.Start = false;
                     this.ResetEmitter();
+                    this.End = true;
                 }
                 else
                 {

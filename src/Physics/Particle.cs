@@ -98,8 +98,8 @@ namespace ValtaRa.Physics
 
 		public bool HasFiniteMass
 		{
-			// Also true for zero inverse mass, which is the immovable case.
-			get { return inverseMass >= 0; }
+			// False for zero inverse mass, which is the immovable case.
+			get { return inverseMass > 0; }
 		}
 
 		public Particle()

@@ -51,13 +51,15 @@ namespace ValtaRa.Threading
         }
 
         /// <summary>
-        /// Ends the task's thread once the work it is doing has finished.
+        /// Ends the task's thread once the work it is doing has finished, then closes its wait handles.
         /// </summary>
         public virtual void Dispose()
         {
             disposed = true;
             beginHandle.Set();
             thread.Join();
+            beginHandle.Close();
+            endHandle.Close();
         }
 
         private void run()
