@@ -73,23 +73,23 @@ namespace ValtaRa.Graphics
 
 			//Back of the box
 			verts[16] = new VertexPositionNormal(topLeftBack,
-				Vector3.Normalize(Vector3.Forward));
+				Vector3.Normalize(Vector3.Backward));
 			verts[17] = new VertexPositionNormal(topRightBack,
-				Vector3.Normalize(Vector3.Forward));
+				Vector3.Normalize(Vector3.Backward));
 			verts[18] = new VertexPositionNormal(botLeftBack,
-				Vector3.Normalize(Vector3.Forward));
+				Vector3.Normalize(Vector3.Backward));
 			verts[19] = new VertexPositionNormal(botRightBack,
-				Vector3.Normalize(Vector3.Forward));
+				Vector3.Normalize(Vector3.Backward));
 
 			//Front of the box
 			verts[20] = new VertexPositionNormal(topRightFront,
-				Vector3.Normalize(Vector3.Backward));
+				Vector3.Normalize(Vector3.Forward));
 			verts[21] = new VertexPositionNormal(topLeftFront,
-				Vector3.Normalize(Vector3.Backward));
+				Vector3.Normalize(Vector3.Forward));
 			verts[22] = new VertexPositionNormal(botRightFront,
-				Vector3.Normalize(Vector3.Backward));
+				Vector3.Normalize(Vector3.Forward));
 			verts[23] = new VertexPositionNormal(botLeftFront,
-				Vector3.Normalize(Vector3.Backward));
+				Vector3.Normalize(Vector3.Forward));
 
 			// The vertex buffer is sized from this count, so it must equal verts.Length.
 			vertexCount = 24;

@@ -62,7 +62,7 @@ namespace ValtaRa.Graphics
             int k = 0;
             // One side triangle per ring vertex: apex, next, next-but-one, with index 0 skipped on
             // wrap-around so it stays on the ring.
-            for (int i = 0; i < vertices.Length; i ++)
+            for (int i = 0; i < tessellation; i ++)
             {
                 solidIndices.Add(0);
 
@@ -82,9 +82,9 @@ namespace ValtaRa.Graphics
                 solidIndices.Add((short)j);
             }
 
-            // Fan of base triangles, all sharing ring vertex 1; k is pushed up to at least 2 so
-            // the apex is never used.
-            for (int i = 0; i < tessellation; i++)
+            // Fan of base triangles, all sharing ring vertex 1, one for each ring edge that does
+            // not touch it; k is pushed up to at least 2 so the apex is never used.
+            for (int i = 0; i < tessellation - 2; i++)
             {
                 solidIndices.Add(1);
 

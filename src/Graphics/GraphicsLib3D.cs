@@ -58,9 +58,9 @@ namespace ValtaRa.Graphics
             }
             
             /// <summary>
-            /// Truncates rather than rounds, so 0.5 becomes 127.
+            /// Rounds to the nearest level, so 0.5 becomes 128.
             /// </summary>
-            public Color GetColor() { return new Color((int)(r*255f),(int)(g*255f),(int)(b*255f)); }
+            public Color GetColor() { return new Color((int)(r*255f + 0.5f),(int)(g*255f + 0.5f),(int)(b*255f + 0.5f)); }
             public void SetColor(Color color)
             {
                 r = color.R / 255f;
@@ -152,10 +152,11 @@ namespace ValtaRa.Graphics
 
         public static void SimpleColorCycling(float growth, ref Color color)
         {
-            growth = MathHelper.Clamp(growth, 0.0001f, 0.2f);
+            // A byte channel moves by at least one level, the smallest step it can keep.
+            growth = MathHelper.Clamp(growth, 1f / 255f, 0.2f);
 
             temp.Clear();
-            // Byte channels are converted to 0 to 1, stepped, then truncated back to bytes by
+            // Byte channels are converted to 0 to 1, stepped, then rounded back to bytes by
             // GetColor.
             c1.SetColor(color);
 

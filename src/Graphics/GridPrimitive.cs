@@ -45,20 +45,21 @@ namespace ValtaRa.Graphics
             #region initialize vertex arrays
             // Each of the width+1 and length+1 lines takes two endpoints.
             VertexPositionNormal[] grid_vertices = new VertexPositionNormal[(width + width + 2) + (length + length + 2)];
-            short[] wire_indices = new short[grid_vertices.Length * 2];
+            short[] wire_indices = new short[grid_vertices.Length];
             float scaledHeight = height * scale;
-            // The loop bound comes from the scaled Width, while the array was sized from the
-            // unscaled count.
-            int widthPlusOne = (int)Width + 2;
-            // Each pass writes two endpoints of a line along Z from the front half and two of a
-            // line along X into the second half.
-            for (int i = 0, widthIndex = widthPlusOne; i < widthPlusOne; i++, widthIndex++)
+            int widthPlusOne = (int)width + 1;
+            // The lines along Z fill the front part, one every scale units across the width; each
+            // pass writes both endpoints of one.
+            for (int i = 0; i < widthPlusOne * 2; i++)
             {
-                grid_vertices[i] = new VertexPositionNormal(new Vector3(Left + i, scaledHeight, Back), Vector3.Up);
+                grid_vertices[i] = new VertexPositionNormal(new Vector3(Left + i / 2 * scale, scaledHeight, Back), Vector3.Up);
                 ++i;
                 grid_vertices[i] = new VertexPositionNormal(new Vector3(grid_vertices[i - 1].Position.X, scaledHeight, Front), Vector3.Up);
-
-                grid_vertices[widthIndex] = new VertexPositionNormal(new Vector3(Left, scaledHeight, Back + (i - 1)), Vector3.Up);
+            }
+            // The lines along X follow, one every scale units along the length.
+            for (int i = 0, widthIndex = widthPlusOne * 2; i < length + 1; i++, widthIndex++)
+            {
+                grid_vertices[widthIndex] = new VertexPositionNormal(new Vector3(Left, scaledHeight, Back + i * scale), Vector3.Up);
                 ++widthIndex;
                 grid_vertices[widthIndex] = new VertexPositionNormal(new Vector3(Right, scaledHeight, grid_vertices[widthIndex - 1].Position.Z), Vector3.Up);
             }

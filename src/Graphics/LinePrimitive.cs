@@ -40,10 +40,11 @@ namespace ValtaRa.Graphics
 
             // Vertex Data
             VertexPositionNormal[] vertices = new VertexPositionNormal[2]; // vertices + vertices normals
-            // Each normal points along the line toward the other end; lighting is turned off
-            // below, so they don't shade the line.
-            vertices[0] = new VertexPositionNormal(start, Vector3.Normalize(end - start));
-            vertices[1] = new VertexPositionNormal(end, Vector3.Normalize(start - end));
+            // The vertices run from Start, at the origin, to End; the world matrix moves them to
+            // Start. Each normal points along the line toward the other end; lighting is turned
+            // off below, so they don't shade the line.
+            vertices[0] = new VertexPositionNormal(Vector3.Zero, Vector3.Normalize(end - start));
+            vertices[1] = new VertexPositionNormal(end - start, Vector3.Normalize(start - end));
             this.vertexCount = 2;
 
             // Allocate the vertex buffer
@@ -69,13 +70,14 @@ namespace ValtaRa.Graphics
             this.effect.LightingEnabled = false;
             this.effect.SpecularPower = 100;
             this.effect.EmissiveColor = Vector3.One;
+            Update();
         }
         #endregion
 
         public override void Update()
         {
-            // Only rotation.Y and Start feed the world matrix; the vertices keep the points given
-            // to the constructor.
+            // Only rotation.Y and Start feed the world matrix; the line turns about Start and keeps
+            // the length and direction given to the constructor.
             world = Matrix.CreateRotationY(rotation.Y) * Matrix.CreateTranslation(Start);
         }
 

@@ -65,9 +65,12 @@ namespace ValtaRa.Tests
             BoxPrimitive box = new BoxPrimitive(device);
             Assert.Equal((ShapeType.Box, 24, 12, 12), (box.ShapeType, count(box, "vertexCount"), count(box, "triangleCount"), count(box, "lineCount")));
             Assert.Equal(new Color(0, 255, 0), at(drawShape(box, Vector3.UnitY), 32, 32));
+            VertexPositionNormal[] corners = new VertexPositionNormal[24];
+            TestGame.Field<VertexBuffer>(box, "vertexBuffer").GetData(corners);
+            Assert.All(corners, v => Assert.True(Vector3.Dot(v.Position, v.Normal) > 0));       // every normal points out
 
             ConePrimitive pyramid = new ConePrimitive(device, 4);
-            Assert.Equal((ShapeType.Pyramid, 5, 9, 8), (pyramid.ShapeType, count(pyramid, "vertexCount"), count(pyramid, "triangleCount"), count(pyramid, "lineCount")));
+            Assert.Equal((ShapeType.Pyramid, 5, 6, 8), (pyramid.ShapeType, count(pyramid, "vertexCount"), count(pyramid, "triangleCount"), count(pyramid, "lineCount")));
             Assert.Equal(ShapeType.Cone, new ConePrimitive(device, 8).ShapeType);
             pyramid.Wireframe = true;
             Assert.Equal(new Color(255, 0, 0), at(drawShape(pyramid, Vector3.UnitX), 32, 32));
@@ -80,17 +83,30 @@ namespace ValtaRa.Tests
             Assert.Equal(Color.Black, at(pixels, 32, 32));
 
             GridPrimitive grid = new GridPrimitive(device, 4, 4, 0, 1);
-            Assert.Equal((20, 0, 20), (count(grid, "vertexCount"), count(grid, "triangleCount"), count(grid, "lineCount")));
+            Assert.Equal((20, 0, 10), (count(grid, "vertexCount"), count(grid, "triangleCount"), count(grid, "lineCount")));
             Assert.Equal((-2f, 2f, -2f, 2f), (grid.Left, grid.Right, grid.Back, grid.Front));
+            GridPrimitive strip = new GridPrimitive(device, 2, 1, 0, 2);
+            VertexPositionNormal[] ends = new VertexPositionNormal[10];
+            TestGame.Field<VertexBuffer>(strip, "vertexBuffer").GetData(ends);
+            Assert.Equal(new[] { -2f, -2f, 0f, 0f, 2f, 2f, -2f, 2f, -2f, 2f }, ends.Select(v => v.Position.X));
+            Assert.Equal(new[] { -1f, 1f, -1f, 1f, -1f, 1f, -1f, -1f, 1f, 1f }, ends.Select(v => v.Position.Z));
             view = Matrix.CreateLookAt(new Vector3(0, 3, 0.01f), Vector3.Zero, Vector3.Up);
             Assert.True(drawShape(grid, Vector3.One).Count(c => c == Color.White) > 30);
 
             view = Matrix.CreateLookAt(new Vector3(0, 0, 3), Vector3.Zero, Vector3.Up);
             Assert.Throws<Exception>(() => new LinePrimitive(device, Vector3.One, Vector3.One));
             LinePrimitive line = new LinePrimitive(device, new Vector3(-1, 0, 0), new Vector3(1, 0, 0));
+            line.Update();
             Assert.Equal((2, 1, 0), (count(line, "vertexCount"), count(line, "lineCount"), count(line, "triangleCount")));
             pixels = drawShape(line, Vector3.One);
             Assert.True(Enumerable.Range(10, 44).Count(x => at(pixels, x, 31) != Color.Black || at(pixels, x, 32) != Color.Black) > 40);
+
+            Color cycled = new Color(200, 0, 0);
+            for (int i = 0; i < 10; i++)
+            {
+                GraphicsLib3D.SimpleColorCycling(0.001f, ref cycled);
+            }
+            Assert.Equal(new Color(200, 10, 0), cycled);
         }
 
         [Fact]
