@@ -88,7 +88,7 @@ namespace ValtaRa.MenuSystem
                 if (this.HasFocus)
                 {
                     // Transparent means no highlight fill, leaving only the text colour change.
-                    if (this.highlightedBackground != Color.Transparent)
+                    if ((this.sprite != null) && (this.highlightedBackground != Color.Transparent))
                     {
                         this.spriteBatch.Draw(this.sprite, this.boundary, this.highlightedBackground);
                     }
@@ -96,8 +96,6 @@ namespace ValtaRa.MenuSystem
                 }
                 else
                 {
-                    // Only this branch checks for a null sprite; the focused and inactive branches
-                    // draw without that check.
                     if ((this.sprite != null) && (this.backgroundColor != Color.Transparent))
                     {
                         this.spriteBatch.Draw(this.sprite, this.boundary, this.backgroundColor);
@@ -113,7 +111,7 @@ namespace ValtaRa.MenuSystem
             }
             else
             {
-                if (this.inactiveSpriteColor != Color.Transparent)
+                if ((this.sprite != null) && (this.inactiveSpriteColor != Color.Transparent))
                 {
                     this.spriteBatch.Draw(this.sprite, this.boundary, this.inactiveSpriteColor);
                 }

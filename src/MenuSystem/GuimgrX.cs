@@ -200,21 +200,6 @@ namespace ValtaRa.MenuSystem
                     }
                 }
 
-                // Check to see if the user has performed a button action
-                // on a non-drop menu item. If so, don't change menu focus so we
-                // don't skip over the item the command was given for;
-                // else, change menu focus
-                if (items[index].LeftClickCommand == GUICommand.Null)
-                {
-                    index += direction;
-                    // The cursor index itself is passed as the step, so this also jumps by that
-                    // amount, wrapping to the nearest end.
-                    if (wrapIndex(index))
-                    {
-                        return GUICommand.Null;
-                    }
-                }
-
                 // Determine what item has focus; this will be
                 // passed back so the calling object knows what
                 // action to take on the menu
@@ -244,9 +229,7 @@ namespace ValtaRa.MenuSystem
                     }
                     else if (Input.ButtonRP(i, Buttons.B))
                     {
-                        // HasFocus is true inside this block, so this branch never closes the
-                        // item.
-                        if (items[index].Activated && (!HasFocus))
+                        if (items[index].Activated)
                         {
                             items[index].Activated = false;
                         }

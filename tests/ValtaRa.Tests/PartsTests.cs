@@ -245,6 +245,24 @@ namespace ValtaRa.Tests
             Assert.Equal(GUICommand.Null, press(Keys.Down));
             Assert.Equal(GUICommand.OptionsMenu, enter());
 
+            // An item without a command takes the focus like any other, and keeps it.
+            buttons[2].LeftClickCommand = GUICommand.Null;
+            Assert.Equal(GUICommand.Null, press(Keys.Down));
+            Assert.Equal(GUICommand.Null, enter());
+            Assert.True(buttons[2].HasFocus);
+            Assert.Equal(GUICommand.Null, press(Keys.Down));
+            Assert.Equal(GUICommand.NewGame, enter());
+
+            // A focused item with no picture draws its text alone.
+            buttons[0].BackGroundImage = null;
+            buttons[0].Location = Point.Zero;
+            Assert.Contains(render(() =>
+            {
+                GameManager.spriteBatch.Begin();
+                buttons[0].Draw();
+                GameManager.spriteBatch.End();
+            }), c => c != Color.Black);
+
             DialogBox dialog = new DialogBox("Quit?", "dialog");
             dialog.Message = "Quit the game?";
             Assert.False(dialog.Confirmed());
