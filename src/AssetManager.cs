@@ -13,7 +13,8 @@ namespace ValtaRa
 {
     /// <summary>
     /// Static registry of loaded content keyed by short names. LoadContent must run before any
-    /// getter, because the fallbacks read the "default" font and the "errorPic" image that it adds.
+    /// getter, because the fallbacks read the "default" font, the "errorPic" image and the
+    /// "errorModel" model that it adds.
     /// </summary>
     public static class AssetManager
     {
@@ -249,6 +250,8 @@ namespace ValtaRa
                 Models.Add("enemy5", content.Load<Model>("Models\\enemy5"));
                 Models.Add("arena", content.Load<Model>("Models\\arena"));
                 Models.Add("projectileWhite", content.Load<Model>("Models\\projectileWhite"));
+                // The model GetAsset falls back to this entry for unknown model keys.
+                Models.Add("errorModel", content.Load<Model>("Models\\errorModel"));
             }
             catch (Exception e)
             {

@@ -152,7 +152,8 @@ namespace ValtaRa
                         Definitions.TitleSafeWidth += 4;
                     }
 
-                    // X, Y clamp at 0 and width at screen width; height is not edited here.
+                    // X, Y and width clamp at 0 and width at screen width; height is not edited
+                    // here.
                     if (Definitions.TitleSafeX < 0)
                     {
                         Definitions.TitleSafeX = 0;
@@ -160,6 +161,10 @@ namespace ValtaRa
                     if (Definitions.TitleSafeY < 0)
                     {
                         Definitions.TitleSafeY = 0;
+                    }
+                    if (Definitions.TitleSafeWidth < 0)
+                    {
+                        Definitions.TitleSafeWidth = 0;
                     }
 
                     if(Definitions.TitleSafeWidth > Definitions.ScreenWidth)

@@ -100,6 +100,9 @@ namespace ContentBuilder
             Mesh projectile = new Mesh();
             projectile.Convex(boxCorners(0.8f, 0.2f, 0.2f), boxFaces);
             Write("Models/projectileWhite", Effects.Instancing(), projectile);
+
+            // What the game shows in place of a model it has not loaded: a plain grey box.
+            Write("Models/errorModel", null, Box(1f, new Vector3(0.5f)));
         }
 
         static Vector3[] boxCorners(float x, float y, float z)
