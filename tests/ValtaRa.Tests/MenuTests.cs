@@ -32,7 +32,7 @@ namespace ValtaRa.Tests
         [Fact]
         public void Start_ShowsTheSplashForFiveSeconds_ThenAMessage_ThenTheMenuWithItsMusic()
         {
-            Assert.Equal((4, 1, 21, 11), (AssetManager.Fonts.Count, AssetManager.Effects.Count, AssetManager.Images.Count, AssetManager.Models.Count));
+            Assert.Equal((4, 1, 21, 12), (AssetManager.Fonts.Count, AssetManager.Effects.Count, AssetManager.Images.Count, AssetManager.Models.Count));
             Assert.InRange(game.StartUpSeconds, 5.0, 5.2);
             Assert.Equal(0, Count(game.SplashScreen, Yellow));
             Assert.True(Count(game.StartUpMessageScreen, Yellow) > 500);
