@@ -325,9 +325,11 @@ namespace ValtaRa
             }
             else if (guiMgr.GetItemActive((int)GUIItemLabel.ContinueGame))
             {
+                // The game has ended, so Continue goes and the last button exits the program again.
                 guiMgr.SetItemActive((int)GUIItemLabel.ContinueGame, false);
                 guiMgr.SetItemShow((int)GUIItemLabel.ContinueGame, false);
                 guiMgr.SetItemFocus((int)GUIItemLabel.StartButton, true);
+                guiMgr.SetItemLabel((int)GUIItemLabel.ExitGame, "Exit Program");
             }
 
             // If no longer in Trial mode, hide the Buy Game

@@ -171,8 +171,12 @@ namespace ValtaRa.Tests
             Assert.False(DataMgr.PlayersDead[0]);
             Assert.Equal(0, DataMgr.CurrentScores[0]);
 
-            // A pad's Back on the game-over screen goes straight to the menu.
+            // A pad's Back on the game-over screen goes straight to the menu, which offers to exit
+            // the program again though it was last seen during the game.
             join();
+            game.Press(Keys.Escape);
+            game.Choose("Continue");
+            game.Press(Keys.Space);
             DataMgr.Entities[0].HP = 1;
             enemyAt(0, DataMgr.Bodies[0].Position + new Vector3(0.5f, 0, 0));
             game.Frames(2);
@@ -180,6 +184,8 @@ namespace ValtaRa.Tests
             game.Play.Update(new GameTime());
             Assert.True(GameManager.ShowMainMenu);
             Assert.False(GameManager.GameInProgress);
+            game.Frames(1);
+            Assert.Equal("Exit Program", game.MenuItems[6].Label);
         }
 
         [Fact]
