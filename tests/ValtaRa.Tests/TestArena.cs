@@ -12,8 +12,6 @@ namespace ValtaRa.Tests
     /// </summary>
     public sealed class TestArena : IDisposable
     {
-        static bool soundReady;
-
         readonly Entity[] entities = DataMgr.Entities;
         readonly RigidBody[] bodies = DataMgr.Bodies;
         readonly LineExplosionEmitter[] emitters = DataMgr.Emitters;
@@ -24,10 +22,11 @@ namespace ValtaRa.Tests
 
         public TestArena()
         {
-            if (!soundReady)
+            // The running game's sounds are kept: loading them again would give the menu music a
+            // second instance that never plays.
+            if (TestGame.Field<object>(typeof(SoundMgr), "content") == null)
             {
                 SoundMgr.Initialize();
-                soundReady = true;
             }
 
             int count = 4 + 900 + GameplayDefinitions.MaxEnemies;
