@@ -77,8 +77,6 @@ namespace ValtaRa.Graphics
 
                 if (j == 0)
                     j++;
-                if(i == tessellation)
-                    j++;
                 solidIndices.Add((short)j);
             }
 
