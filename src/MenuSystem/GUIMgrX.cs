@@ -21,8 +21,7 @@ namespace ValtaRa.MenuSystem
         // Add Menu Item
         public virtual void AddGUIObject(GUIObject item)
         {
-            GUIObject guiObject = item;
-            items.Add(guiObject);
+            items.Add(item);
         }
 
         // Get a menu item
