@@ -15,26 +15,25 @@ namespace ValtaRa
             {
                 strBuilder.Append("-");
             }
-            int num = 100000000;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = Math.Abs(value);
-            while (num >= 10)
+            int place = 100000000;
+            int digit = 0;
+            int remainder = 0;
+            int absValue = Math.Abs(value);
+            while (place >= 10)
             {
                 // Skips leading zeros: a place is written only once the value reaches it.
-                if (num4 >= num)
+                if (absValue >= place)
                 {
-                    num3 = num4 % (num * 10);
-                    num2 = num3 / num;
-                    strBuilder.Append((char) (num2 + 0x30));
+                    remainder = absValue % (place * 10);
+                    digit = remainder / place;
+                    strBuilder.Append((char) (digit + '0'));
                 }
-                num = num / 10;
+                place = place / 10;
             }
-            if (num4 >= 0)
+            if (absValue >= 0)
             {
-                num3 = num4 % 10;
-                num2 = num3 / 1;
-                strBuilder.Append((char) (num2 + 0x30));
+                digit = absValue % 10;
+                strBuilder.Append((char) (digit + '0'));
             }
         }
     }

@@ -468,7 +468,7 @@ namespace ValtaRa
 
                     if (trialModeTimer.TotalSeconds <= 0)
                     {
-                        foreach (SignedInGamer player in Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers)
+                        foreach (SignedInGamer player in Gamer.SignedInGamers)
                         {
                             // Only a non-guest, Live-signed, active player can be shown the
                             // marketplace. If none qualifies, the game still pauses.

@@ -41,8 +41,8 @@ namespace ValtaRa
 
             // A struct constructor must assign every field, padding included; the int arguments
             // become floats to fit the Vector4.
-            this.ColorIndex = (float)colorIndex;
-            this.DrawBool = (float)drawbool;
+            this.ColorIndex = colorIndex;
+            this.DrawBool = drawbool;
             this.padding = alpha;
             this.Alpha = alpha;
         }
@@ -50,8 +50,8 @@ namespace ValtaRa
         {
             World = world;
 
-            this.ColorIndex = (float)colorIndex;
-            this.DrawBool = (float)drawbool;
+            this.ColorIndex = colorIndex;
+            this.DrawBool = drawbool;
             this.padding = alpha;
             this.Alpha = alpha;
         }

@@ -102,14 +102,14 @@ namespace ValtaRa.Gameplay
 			// Random upward kick: Y speed is a whole number from 6 to 9, and X and Z fall in the
 			// range 0 to 7. The minion is ejected again, so it falls before it chases.
 			extraBools[0] = true;
-			DataMgr.Bodies[Index].Velocity = new Microsoft.Xna.Framework.Vector3(
+			DataMgr.Bodies[Index].Velocity = new Vector3(
 				(float)Rand.NextDouble() * 7,
-				(float)Rand.Next(6, 10),
+				Rand.Next(6, 10),
 				(float)Rand.NextDouble() * 7
 				);
 		}
 
-		public override void Move(Microsoft.Xna.Framework.GameTime gameTime)
+		public override void Move(GameTime gameTime)
 		{
 			switch(ModelIndex)
 			{
@@ -268,7 +268,7 @@ namespace ValtaRa.Gameplay
 			}
 		}
 
-		public override void Attack(Microsoft.Xna.Framework.GameTime gameTime)
+		public override void Attack(GameTime gameTime)
 		{
 			if(ModelIndex == 5 || ModelIndex == 8) RangedAttack(gameTime);
 		}

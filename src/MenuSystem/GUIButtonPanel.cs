@@ -37,9 +37,9 @@ namespace ValtaRa.MenuSystem
         {
             this.count++;
             item.DrawCentered = this.DrawItemsCentered;
-            if ((item.Boundary.Width + this.xMargin) + this.xMargin > this.boundary.Width)
+            if (item.Boundary.Width + this.xMargin + this.xMargin > this.boundary.Width)
             {
-                this.boundary.Width = (item.Boundary.Width + this.xMargin) + this.xMargin;
+                this.boundary.Width = item.Boundary.Width + this.xMargin + this.xMargin;
             }
             // Must run before the height grows, so the item lands at the current bottom edge.
             item.Y = this.boundary.Bottom;

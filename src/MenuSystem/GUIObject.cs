@@ -106,7 +106,7 @@ namespace ValtaRa.MenuSystem
                 {
                     // Text is placed at the left margin and the top edge; the height margin is not
                     // used here.
-                    this.spriteBatch.DrawString(this.font, this.text, new Vector2((float) (this.boundary.X + this.widthMargin), (float) this.boundary.Y), this.textColor);
+                    this.spriteBatch.DrawString(this.font, this.text, new Vector2(this.boundary.X + this.widthMargin, this.boundary.Y), this.textColor);
                 }
             }
             else
@@ -117,7 +117,7 @@ namespace ValtaRa.MenuSystem
                 }
                 if (this.text != null)
                 {
-                    this.spriteBatch.DrawString(this.font, this.text, new Vector2((float) (this.boundary.X + this.widthMargin), (float) this.boundary.Y), this.inactiveTextColor);
+                    this.spriteBatch.DrawString(this.font, this.text, new Vector2(this.boundary.X + this.widthMargin, this.boundary.Y), this.inactiveTextColor);
                 }
             }
         }
@@ -130,9 +130,9 @@ namespace ValtaRa.MenuSystem
         {
             if (this.text != "")
             {
-                Vector2 vector = this.font.MeasureString(this.text);
-                this.boundary.Width = (int) ((vector.X + this.widthMargin + this.widthMargin) * this.scale);
-                this.boundary.Height = (int) (vector.Y * this.scale);
+                Vector2 textSize = this.font.MeasureString(this.text);
+                this.boundary.Width = (int) ((textSize.X + this.widthMargin + this.widthMargin) * this.scale);
+                this.boundary.Height = (int) (textSize.Y * this.scale);
             }
         }
 

@@ -38,10 +38,10 @@ namespace ValtaRa.Physics
                 this.particles[i] = new Particle();
                 // The X rotation of a quarter turn lays each quad flat; Y spreads the particles
                 // evenly through a full turn, e.g. 4 particles at -90, 0, 90 and 180 degrees.
-                this.rotations[i] = new Vector3(1.5707964f, MathHelper.Lerp(-3.1415927f, 3.1415927f, (float) ((((float) (i + 1)) / ((float) this.particles.Length)))), 0f);
+                this.rotations[i] = new Vector3(MathHelper.PiOver2, MathHelper.Lerp(-MathHelper.Pi, MathHelper.Pi, (float) (i + 1) / this.particles.Length), 0f);
                 // Speed is the blast speed plus or minus up to 8, truncated to int, so particles
                 // travel at slightly uneven speeds.
-                this.particles[i].Velocity = Vector3.Transform(Vector3.UnitX * Rand.Next(((int) this.blastSpeed) - 8, ((int) this.blastSpeed) + 8), Matrix.CreateRotationY(this.rotations[i].Y));
+                this.particles[i].Velocity = Vector3.Transform(Vector3.UnitX * Rand.Next((int) this.blastSpeed - 8, (int) this.blastSpeed + 8), Matrix.CreateRotationY(this.rotations[i].Y));
                 this.InstanceTransforms[i] = new VertexInstanceWorldColorIndex(0, 1, this.Alpha);
             }
             this.ResetEmitter();
