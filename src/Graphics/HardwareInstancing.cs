@@ -54,7 +54,7 @@ namespace ValtaRa.Graphics
 		/// Draws the instances stored in the given Instances array, with alpha blending and one
 		/// diffuse colour for every copy. Returns at once when that array is empty.
 		/// </summary>
-		public static void DrawModel(InstancingTechnique technique, Microsoft.Xna.Framework.Graphics.Model model, Matrix[] modelBones, int arrayToUse, ref Matrix view, ref Matrix projection,
+		public static void DrawModel(InstancingTechnique technique, Model model, Matrix[] modelBones, int arrayToUse, ref Matrix view, ref Matrix projection,
 			ref Vector3 diffuseColor)
 		{
 			// GetArray resets the count, so it is read first; only the matrices added count.
@@ -141,7 +141,7 @@ namespace ValtaRa.Graphics
 		/// Same as DrawModel but takes the instance data from the caller, uses no blend or colour
 		/// setting, and draws nothing unless DataMgr.ProjectilesFired is set.
 		/// </summary>
-		public static void DrawModelHardwareInstancing(InstancingTechnique technique, Microsoft.Xna.Framework.Graphics.Model model, Matrix[] modelBones, 
+		public static void DrawModelHardwareInstancing(InstancingTechnique technique, Model model, Matrix[] modelBones, 
 			VertexInstanceWorldColorIndex[] instances, ref Matrix view, ref Matrix projection)
 		{
 			if(!DataMgr.ProjectilesFired) return;
